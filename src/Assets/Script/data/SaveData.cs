@@ -1,0 +1,14 @@
+using UnityEngine;
+using System;
+
+namespace datas
+{
+    [Serializable]
+    public class SaveData
+    {
+        public SaveData()
+        {
+        }
+    }
+
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+
+namespace datas
+{
+    ////////////////////////////////////////////////////////////////////////////////////////////////////////
+    /// TutorialData
+    public class TutorialData
+    {
+        public static string[] TEXTS = new string[] {
+            "K_TUT_1"  ,
+            "K_TUT_2"  ,
+            "K_TUT_3"
+        };
+
+        public TutorialData()
+        {
+        }
+
+    }
+    ////////////////////////////////////////////////////////////////////////////////////////////////////////
+
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class PurchaseReferences : MonoBehaviour {
+
+	public GameObject loadingIcon;
+
+}

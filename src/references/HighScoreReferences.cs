@@ -1,0 +1,20 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace references
+{
+    ////////////////////////////////////////////////////////////////////////////////////////////////////////
+    /// HighScoreReferences
+    public class HighScoreReferences : MonoBehaviour
+    {
+
+        public Text nameText;
+        public Text scoreText;
+        public Image image;
+        public Image cover;
+
+
+    }
+
+    ////////////////////////////////////////////////////////////////////////////////////////////////////////
+}
