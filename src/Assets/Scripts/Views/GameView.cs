@@ -1,5 +1,6 @@
 using UnityEngine;
 using datas;
+using controllers;
 using references;
 using UnityEngine.Events;
 using System.Collections.Generic;

@@ -227,7 +227,7 @@ namespace controllers
                         if (prevCoinNum != newCoinNum)
                         {
                             appController.AddCoins(1);
-                            gameData.coinEarnedEvent();
+                            gameData.coinEarnedEvent.Invoke();
                         }
                     }
 
@@ -629,7 +629,7 @@ namespace controllers
         public void SetGravity(Gravity gravity)
         {
             gameData.gravity = gravity;
-            gameData.gravityChangedEvent();
+            gameData.gravityChangedEvent.Invoke();
         }
 
         public void AddBlocks(List<datas.BlockData> blocks)
@@ -643,7 +643,7 @@ namespace controllers
         public void AddBlock(BlockData blockData)
         {
             gameData.blocks[blockData.y * gameData.col + blockData.x] = blockData;
-            gameData.blockAddedEvent(blockData);
+            gameData.blockAddedEvent.Invoke(blockData);
         }
 
         public void RemoveBlock(BlockData blockData)
@@ -659,7 +659,7 @@ namespace controllers
             }
 
             gameData.blocks[blockData.y * gameData.col + blockData.x] = null;
-            gameData.blockRemovedEvent(blockData);
+            gameData.blockRemovedEvent.Invoke(blockData);
         }
 
         public void RemoveAllBlocks()
@@ -673,7 +673,7 @@ namespace controllers
         public void AddPiece(datas.PieceData pieceData)
         {
             gameData.pieces.Add(pieceData);
-            gameData.pieceAddedEvent(pieceData);
+            gameData.pieceAddedEvent.Invoke(pieceData);
         }
 
         public void RemovePiece(datas.PieceData pieceData)
@@ -684,7 +684,7 @@ namespace controllers
             }
 
             gameData.pieces.Remove(pieceData);
-            gameData.pieceRemovedEvent(pieceData);
+            gameData.pieceRemovedEvent.Invoke(pieceData);
         }
 
         public void CheckIfAllPiecesAreRemoved()
@@ -1317,13 +1317,13 @@ namespace controllers
         void AddScoreData(datas.FloatingScoreData scoreData)
         {
             gameData.scores.Add(scoreData);
-            gameData.floatingScoreAddedEvent(scoreData);
+            gameData.floatingScoreAddedEvent.Invoke(scoreData);
         }
 
         void RemoveScoreData(datas.FloatingScoreData scoreData)
         {
             gameData.scores.Remove(scoreData);
-            gameData.floatingScoreRemovedEvent(scoreData);
+            gameData.floatingScoreRemovedEvent.Invoke(scoreData);
         }
 
         void SearchBlockInIsland(datas.BlockData current, datas.BlockColor color, datas.IslandData island, List<datas.BlockData> visited)
@@ -1392,7 +1392,7 @@ namespace controllers
         void SetScore(int amount)
         {
             gameData.score = amount;
-            gameData.scoreChangedEvent();
+            gameData.scoreChangedEvent.Invoke();
         }
 
         void AddScore(int amount)

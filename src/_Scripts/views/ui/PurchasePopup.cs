@@ -1,6 +1,5 @@
 using UnityEngine;
 using references;
-using references.ui;
 
 namespace views.ui
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using references;
-using references.ui;
 using UnityEngine.UI;
 using datas;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using datas;
 using UnityEngine.UI;
 using references;
-using references.ui;
 
 namespace views.ui
 {

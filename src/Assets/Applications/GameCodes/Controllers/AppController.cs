@@ -11,12 +11,8 @@ using PlayFab.ClientModels;
 using PlayFab;
 using views.ui;
 using references;
-using services.analytics;
-using services.ads;
-using services.webrequest;
 
 using Newtonsoft.Json;
-using Stores;
 using UnityEngine.Purchasing;
 
 public class AppController : Controller {

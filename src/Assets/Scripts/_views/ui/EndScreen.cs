@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using datas;
+using controllers;
 using references;
 using UnityEngine.UI;
 

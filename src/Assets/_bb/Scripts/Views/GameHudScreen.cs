@@ -564,7 +564,7 @@ namespace views.ui
 		
 		public bool IsAvailableToShowStartBoost()
 		{
-			return gameData.gameMode == GameMode.NORMAL && !gameData.isTutorial && gameData.piecesPlayed <= 0 && appData.numSessions > appData.numSessionsBeforeAd && appData.highScore > 500;
+			return gameData.gameMode == GameMode.STANDARD && !gameData.isTutorial && gameData.piecesPlayed <= 0 && appData.numSessions > appData.numSessionsBeforeAd && appData.highScore > 500;
 		}
 		
 		public string ConvertDurationToText(float left)

@@ -3,13 +3,11 @@ using references;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using MovementEffects;
 using System.Collections.Generic;
 using UnityEngine.Events;
 using Facebook.Unity;
 using PlayFab.ClientModels;
 using PlayFab;
-using Spine.Unity;
 
 namespace views.ui
 {	

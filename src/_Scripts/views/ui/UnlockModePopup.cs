@@ -1,0 +1,118 @@
+using UnityEngine;
+using datas;
+using references;
+
+namespace views.ui
+{
+    public class UnlockModePopup : Popup
+    {
+        public static float TRANSITION_DURATION = 0.25f;
+        public UnlockModeReferences references;
+        public GameObject view;
+        public bool isOpening;
+        public bool isClosing;
+        public float transitionTimer;
+
+        public override void Initialize(AppController appController, AppData appData)
+        {
+            this.appController = appController;
+            this.appData = appData;
+
+            view = References.instance.unlockModePopup;
+            references = view.GetComponent<UnlockModeReferences>();
+
+            view.SetActive(false);
+
+            references.closeButton.onClick.AddListener(CloseClickedHandler);
+
+            appData.themeChangedEvent.AddListener(ThemeChangedHandler);
+            appData.languageChangedEvent.AddListener(LanguageChangedHandler);
+            ThemeChangedHandler();
+            LanguageChangedHandler();
+        }
+
+        public override void Open()
+        {
+            isClosing = false;
+            isOpening = true;
+
+            transitionTimer = TRANSITION_DURATION;
+
+            references.blackCurtainGroup.alpha = 0;
+            references.backgroundGroup.alpha = 0;
+            references.backgroundGroup.transform.localScale = Vector3.zero;
+
+            view.SetActive(true);
+        }
+
+        public override void Close()
+        {
+            isOpening = false;
+            isClosing = true;
+
+            transitionTimer = TRANSITION_DURATION;
+
+            references.blackCurtainGroup.alpha = 1;
+            references.backgroundGroup.alpha = 1;
+            references.backgroundGroup.transform.localScale = Vector3.one;
+        }
+
+        public override void AdvanceTime(float dt)
+        {
+            if (isOpening == true)
+            {
+                transitionTimer -= dt;
+                if (transitionTimer <= 0)
+                {
+                    isOpening = false;
+                }
+                float t = 1 - (transitionTimer / TRANSITION_DURATION);
+
+                float scale = References.instance.popupOpenBGScaleCurve.Evaluate(t);
+                float alpha = References.instance.popupOpenBGAlphaCurve.Evaluate(t);
+                float alphaBG = References.instance.popupOpenCurtainAlphaCurve.Evaluate(t);
+
+                references.blackCurtainGroup.alpha = alphaBG;
+                references.backgroundGroup.alpha = alpha;
+                references.backgroundGroup.transform.localScale = new Vector3(scale, scale, 1);
+            }
+            else if (isClosing == true)
+            {
+                transitionTimer -= dt;
+                if (transitionTimer <= 0)
+                {
+                    isClosing = false;
+                    view.SetActive(false);
+                }
+                float t = 1 - (transitionTimer / TRANSITION_DURATION);
+
+                float scale = References.instance.popupCloseBGScaleCurve.Evaluate(t);
+                float alpha = References.instance.popupCloseAlphaCurve.Evaluate(t);
+
+                references.blackCurtainGroup.alpha = alpha;
+                references.backgroundGroup.alpha = alpha;
+                references.backgroundGroup.transform.localScale = new Vector3(scale, scale, 1);
+            }
+        }
+
+        public void ThemeChangedHandler()
+        {
+            Theme theme = appData.theme;
+            references.closeButton.image.sprite = theme.closePopup;
+            references.bgBot.sprite = theme.popupBgBot;
+            references.bgTop.sprite = theme.popupBgTop;
+            references.bgMid.color = theme.popupBgColor;
+        }
+
+        public void CloseClickedHandler()
+        {
+            appController.ClosePopup(PopupType.UNLOCK_MODE);
+            SoundManager.PlaySFX(References.instance.sounds.back, 0.5f);
+        }
+
+        public void LanguageChangedHandler()
+        {
+            references.description.text = string.Format(LM.Get("K_UNLOCK_MODE_DESCRIPTION"), Constants.TIME_CHALLENGE_UNLOCK_SCORE_AMOUNT).ToUpper(appData.cultureInfo);
+        }
+    }
+}

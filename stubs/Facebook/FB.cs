@@ -1,0 +1,86 @@
+// Stand-in for the Facebook Unity SDK (Facebook.Unity): init succeeds; login gives one local test
+// account (id, name, token) whose token the PlayFab stand-in reads back; profile pictures are blank.
+// Callbacks are called at once.
+using System.Collections.Generic;
+
+namespace Facebook.Unity
+{
+    public delegate void InitDelegate();
+    public delegate void HideUnityDelegate(bool isUnityShown);
+    public delegate void FacebookDelegate<T>(T result) where T : IResult;
+
+    public enum HttpMethod { GET, POST, DELETE }
+
+    public interface IResult
+    {
+        string Error { get; }
+        bool Cancelled { get; }
+    }
+
+    public interface ILoginResult : IResult { }
+
+    public interface IGraphResult : IResult { }
+
+    public class AccessToken
+    {
+        // The local test account.
+        internal const string TestUserId = "100000000000001";
+        internal const string TestUserName = "Test User";
+        internal const string TestToken = "EAAtest" + TestUserId;
+
+        public static AccessToken CurrentAccessToken { get; internal set; }
+
+        public string TokenString { get; private set; }
+
+        internal AccessToken(string tokenString)
+        {
+            TokenString = tokenString;
+        }
+
+        // For the PlayFab stand-in: the Facebook user a token was issued to.
+        internal static bool TryRead(string token, out string userId, out string name)
+        {
+            bool valid = token == TestToken;
+            userId = valid ? TestUserId : null;
+            name = valid ? TestUserName : null;
+            return valid;
+        }
+    }
+
+    public static class FB
+    {
+        private class Result : ILoginResult, IGraphResult
+        {
+            public string Error { get; set; }
+            public bool Cancelled { get; set; }
+        }
+
+        public static bool IsInitialized { get; private set; }
+
+        public static bool IsLoggedIn
+        {
+            get { return AccessToken.CurrentAccessToken != null; }
+        }
+
+        public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity = null)
+        {
+            IsInitialized = true;
+            onInitComplete?.Invoke();
+        }
+
+        public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
+        {
+            if (IsInitialized) AccessToken.CurrentAccessToken = new AccessToken(AccessToken.TestToken);
+            callback?.Invoke(new Result { Error = IsInitialized ? null : "FB.Init must be called first" });
+        }
+
+        // Graph API: only profile pictures ("/{id}/picture..."), which are blank; they need a login.
+        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
+        {
+            string error = null;
+            if (!IsLoggedIn) error = "An active access token must be used to query information";
+            else if (method != HttpMethod.GET || query == null || !query.Contains("/picture")) error = "Unsupported request: " + query;
+            callback?.Invoke(new Result { Error = error });
+        }
+    }
+}
