@@ -40,7 +40,7 @@ namespace UnityEngine
 				else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) value = Child(parent, field.Name).AddComponent(type, depth + 1);
 				else if (typeof(Object).IsAssignableFrom(type) && !type.IsAbstract) { value = Activator.CreateInstance(type); ((Object)value).name = field.Name; }
 				else if (type.IsArray) value = Array.CreateInstance(type.GetElementType(), 0);
-				else if (type == typeof(AnimationCurve) || (type.IsClass && type.IsSerializable && type != typeof(string) && !type.IsGenericType && type.GetConstructor(Type.EmptyTypes) != null && type.Namespace != "System"))
+				else if (type == typeof(AnimationCurve) || (type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && type != typeof(string) && !type.IsGenericType && type.GetConstructor(Type.EmptyTypes) != null && type.Namespace != "System"))
 				{
 					value = Activator.CreateInstance(type);
 					if (type != typeof(AnimationCurve)) FillBlank(value, parent, depth + 1);
