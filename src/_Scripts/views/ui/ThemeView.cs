@@ -43,6 +43,7 @@ namespace views.ui
             appData.themeChangedEvent.AddListener(ThemeChangedHandler);
             appData.themeUnlockedEvent.AddListener(ThemeUnlockedHandler);
             appData.coinsChangedEvent.AddListener(CoinsChangedHandler);
+            appData.languageChangedEvent.AddListener(LanguageChangedHandler);
             IapManager.instance.initializedEvent.AddListener(IapInitializedHandler);
             ThemeChangedHandler();
             LanguageChangedHandler();

@@ -1,0 +1,253 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using datas;
+using Facebook.Unity;
+using PlayFab;
+using UnityEngine.Purchasing;
+using views.ui;
+using Xunit;
+
+public class SocialTests : Game
+{
+	const string BackToMenu = "click endScreen/backButton\nframes 100";
+
+	// A standard game from the main menu, played by autoplay until it has scored minScore, then
+	// ended through the pause popup's restart button; leaves the end screen open.
+	void FinishGame(int minScore)
+	{
+		Run("click playButton\nframes 60\nkey Space");
+		for (int i = 0; i < 5000 && app.gameController.gameData.score < minScore; i++) Run("frames 1");
+		Run("key Space\nclick pauseButton\nframes 30\nclick restartButton\nframes 300");
+		Assert.Equal(ScreenType.END_SCREEN, data.currentScreen);
+	}
+
+	// A time challenge from the main menu, played by autoplay until its time is over; autoplay then
+	// stops (it would move at once each time the game waits, which is when the game ends).
+	void PlayTimeChallenge()
+	{
+		Run("click timeChallengeButton\nframes 60\nkey Space");
+		for (int i = 0; i < 5000 && !app.gameController.gameData.timeChallengeIsOver; i++) Run("frames 1");
+		Run("key Space\nframes 300");
+		Assert.Equal(ScreenType.TC_END_SCREEN, data.currentScreen);
+		Run("click tcEndScreen/backButton\nframes 100");
+	}
+
+	static void LogOutOfFacebook()
+	{
+		typeof(AccessToken).GetProperty("CurrentAccessToken").SetValue(null, null);
+	}
+
+	// The events the game server kept for the logged-in player.
+	static IEnumerable<string> ServerEvents()
+	{
+		object account = typeof(PlayFabClientAPI).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		var events = (List<KeyValuePair<string, Dictionary<string, object>>>)account.GetType().GetField("Events").GetValue(account);
+		return events.Select(e => e.Key);
+	}
+
+	[Fact]
+	public void WatchingAnAdFromTheMainMenuEarnsCoins()
+	{
+		try
+		{
+			Start();
+			PlayTutorials();
+			Run("click watchAdButton");
+			Assert.Equal(0, data.coins);
+
+			FinishGame(500);
+			Run(BackToMenu);
+			int coins = data.coins;
+			Run("click watchAdButton\nframes 10");
+			Assert.Equal(coins + data.videoCoinReward, data.coins);
+			Assert.Equal(1, data.rewardedVideosWatched);
+		}
+		finally
+		{
+			Constants.autoPlayIsOn = false;
+		}
+	}
+
+	[Fact]
+	public void AdsFollowTheSessionRulesUntilRemoved()
+	{
+		try
+		{
+			Start();
+			PlayTutorials();
+			int interstitials = Supersonic.interstitialsShown, banners = Supersonic.bannersShown;
+			FinishGame(1000);
+			Run(BackToMenu);
+			FinishGame(1);
+			Run(BackToMenu);
+			FinishGame(1);
+			Run(BackToMenu);
+			Assert.Equal(interstitials, Supersonic.interstitialsShown);
+			FinishGame(1);
+			Assert.Equal(4, data.numSessions);
+			Assert.Equal(interstitials + 1, Supersonic.interstitialsShown);
+			Assert.Equal(banners, Supersonic.bannersShown);
+
+			// The banner shows from the next game on; the ad waits minSessionTimeBetweenAds.
+			Run(BackToMenu);
+			PlayTimeChallenge();
+			Assert.Equal(banners + 1, Supersonic.bannersShown);
+			Assert.Equal(interstitials + 1, Supersonic.interstitialsShown);
+
+			// A new start keeps the sessions and starts the ad timer anew.
+			Start();
+			Assert.Equal(4, data.numSessions);
+			FinishGame(1);
+			Assert.Equal(banners + 2, Supersonic.bannersShown);
+			Assert.Equal(interstitials + 2, Supersonic.interstitialsShown);
+
+			Run(BackToMenu);
+			BillingRecord.paid = true;
+			Run("click removeAdButton\nframes 30\nclick buyNowButton\nframes 30");
+			BillingRecord.paid = false;
+			Assert.True(data.adsRemoved);
+			Start();
+			FinishGame(1);
+			Assert.Equal(banners + 2, Supersonic.bannersShown);
+			Assert.Equal(interstitials + 2, Supersonic.interstitialsShown);
+		}
+		finally
+		{
+			Constants.autoPlayIsOn = false;
+			BillingRecord.paid = false;
+		}
+	}
+
+	[Fact]
+	public void FacebookConnectShowsThePlayerOnBothLeaderboards()
+	{
+		try
+		{
+			Start();
+			PlayTutorials();
+			FinishGame(1000);
+			Run(BackToMenu);
+			PlayTimeChallenge();
+			Assert.Equal("Connect with Facebook", TextOf("facebookConnectText"));
+
+			Run("click facebookConnectButton\nframes 10");
+			Assert.Equal("Test User", TextOf("nameText"));
+			Assert.Equal(data.highScore.ToString(), TextOf("scoreText"));
+			Run("click timeChallengeTabButton\nframes 10");
+			Assert.Equal(data.tcHighScore.ToString(), TextOf("scoreText"));
+			Run("click standardTabButton\nframes 10");
+			Assert.Equal(data.highScore.ToString(), TextOf("scoreText"));
+			Assert.NotEqual(data.highScore, data.tcHighScore);
+		}
+		finally
+		{
+			Constants.autoPlayIsOn = false;
+			LogOutOfFacebook();
+		}
+	}
+
+	[Fact]
+	public void ProgressFollowsTheFacebookAccountToANewDevice()
+	{
+		string secondDevice = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".json");
+		try
+		{
+			Start();
+			PlayTutorials();
+			Run("click facebookConnectButton\nframes 10");
+			FinishGame(1000);
+			Run(BackToMenu);
+			PlayTimeChallenge();
+			Run("key Alpha1\nkey Alpha1\nkey Alpha1\nclick themeButton\nframes 30\nclick buyWithCoins 2\nframes 10\nclick themePopup/closeButton\nframes 30");
+			BillingRecord.paid = true;
+			Run("click removeAdButton\nframes 30\nclick buyNowButton\nframes 30");
+			BillingRecord.paid = false;
+			Run("frames 10");
+			int coins = data.coins, highScore = data.highScore, tcHighScore = data.tcHighScore;
+			Assert.True(app.IsThemeUnlocked(ThemeType.LIGHT));
+			Assert.True(data.adsRemoved);
+
+			// A new device: a new game-server account until Facebook finds the linked one.
+			LogOutOfFacebook();
+			Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", secondDevice);
+			Player.Setup();
+			PlayTutorials();
+			Assert.Equal(0, data.coins);
+			Assert.False(data.adsRemoved);
+			Run("click facebookConnectButton\nframes 10");
+			Assert.Equal(coins, data.coins);
+			Assert.Equal(highScore, data.highScore);
+			Assert.Equal(tcHighScore, data.tcHighScore);
+			Assert.True(app.IsThemeUnlocked(ThemeType.LIGHT));
+			Assert.True(data.adsRemoved);
+		}
+		finally
+		{
+			Constants.autoPlayIsOn = false;
+			BillingRecord.paid = false;
+			LogOutOfFacebook();
+			File.Delete(secondDevice);
+		}
+	}
+
+	[Fact]
+	public void TheSystemLanguageAndTheXKeyChangeTheTextsOfEveryScreen()
+	{
+		try
+		{
+			Start("tr_TR.UTF-8");
+			Assert.Equal("Parçayı tahtanın altına sürükle, aynı renkten 3 blok birleşsin", TextOf("tutorialText"));
+			PlayTutorials();
+
+			// X goes through the eleven languages and back.
+			HashSet<string> connectTexts = new HashSet<string>();
+			for (int i = 0; i < 11; i++)
+			{
+				Run("key X");
+				connectTexts.Add(TextOf("facebookConnectText"));
+			}
+			Assert.Equal(11, connectTexts.Count);
+			Assert.Equal("Facebook ile bağlan", TextOf("facebookConnectText"));
+
+			Run("key X\nclick optionsButton\nframes 30\nclick tutorialButton\nframes 60");
+			Assert.Equal("Fais glisser la pièce sous le plateau pour réunir 3 blocs d'une couleur", TextOf("tutorialText"));
+			Run("click gameHud/backButton\nframes 100\nclick removeAdButton\nframes 30\nkey X");
+			Assert.Equal("QUITAR ANUNCIOS", TextOf("title"));
+			Run("click removeAdsPopup/closeButton\nframes 30\nclick themeButton\nframes 30\nkey X");
+			Assert.Equal("o", TextOf("orText"));
+			Assert.Equal("Prossimamente", TextOf("comingSoonText"));
+			Run("click themePopup/closeButton\nframes 30");
+
+			FinishGame(1);
+			Run("key X");
+			Assert.Equal("COMPARTILHE SUA MELHOR JOGADA", TextOf("shareText"));
+		}
+		finally
+		{
+			Constants.autoPlayIsOn = false;
+		}
+	}
+
+	[Fact]
+	public void TheRateButtonOpensTheStoreAndSendsItsEvent()
+	{
+		TextWriter console = Console.Out;
+		StringWriter output = new StringWriter();
+		try
+		{
+			Start();
+			PlayTutorials();
+			Console.SetOut(output);
+			Run("click rateButton");
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		Assert.Contains("OpenURL: market://details?id=com.example.puzzlegame", output.ToString());
+		Assert.Equal(EventNames.RATE_CLICKED, ServerEvents().Last());
+	}
+}
