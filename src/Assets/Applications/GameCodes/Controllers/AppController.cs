@@ -391,6 +391,7 @@ public class AppController : Controller {
     public void ContinueStandardGame() {
 
         appData.activeGameData.Initialize();
+        appData.activeGameData.pointsEarnedLastRound = 0;
         appData.currentGameData = appData.activeGameData;
 
         gameController.SetGame(this, appData, appData.activeGameData);
