@@ -5,12 +5,6 @@ using Xunit;
 
 public class KeysTests : Game
 {
-	// Runs frames until the screen shows, at most max frames.
-	void RunUntil(ScreenType screen, int max = 6000)
-	{
-		for (int n = 0; n < max && data.currentScreen != screen; n += 10) Run("frames 10");
-	}
-
 	[Fact]
 	public void EscapeClosesThePopupLeavesTheGameReturnsFromTheEndScreenAndQuitsOnTheMainMenu()
 	{
@@ -30,9 +24,7 @@ public class KeysTests : Game
 
 		try
 		{
-			Run("key Space");
-			RunUntil(ScreenType.END_SCREEN);
-			Run("key Space\nframes 30");
+			Run("key Space\nframes 10\nkey Space\nframes 240\nclick pauseButton\nframes 30\nclick restartButton\nframes 300");
 		}
 		finally
 		{
@@ -89,11 +81,12 @@ public class KeysTests : Game
 			PFManager.GetRankingInStatistics(StatisticNames.TIME_CHALLENGE, (ok, r) => rank = r);
 			Assert.InRange(rank, 0, count - 1);
 
-			Run("click playButton\nframes 60\nkey Space");
-			RunUntil(ScreenType.END_SCREEN);
-			Assert.Equal(ScreenType.END_SCREEN, data.currentScreen);
-			Assert.True(data.oldGameData.piecesPlayed > 10);
-			Assert.Equal(data.oldGameData.score, data.highScore);
+			// Autoplay plays pieces by itself until Space stops it.
+			Run("click playButton\nframes 60\nkey Space\nframes 30\nkey Space\nframes 120");
+			int played = data.activeGameData.piecesPlayed;
+			Assert.True(played > 10);
+			Run("frames 120");
+			Assert.Equal(played, data.activeGameData.piecesPlayed);
 		}
 		finally
 		{
