@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
+using views.ui;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -37,5 +40,34 @@ public abstract class Game
 	protected static string TextOf(string name)
 	{
 		return GameObject.all.Where(go => go.activeInHierarchy && go.name == name).SelectMany(go => go.Components).OfType<Text>().First().text;
+	}
+
+	// A standard game from the main menu, played by autoplay (Space) until it has scored minScore,
+	// then ended through the pause popup's Restart; leaves the end screen open.
+	protected void FinishGame(int minScore)
+	{
+		Run("click playButton\nframes 60\nkey Space");
+		for (int i = 0; i < 5000 && data.currentScreen == ScreenType.GAME_HUD && data.activeGameData.score < minScore; i++) Run("frames 1");
+		Run("key Space\nframes 240");
+		if (data.currentScreen == ScreenType.GAME_HUD) Run("click pauseButton\nframes 30\nclick restartButton\nframes 300");
+		Assert.Equal(ScreenType.END_SCREEN, data.currentScreen);
+	}
+
+	// The running time challenge, played by autoplay until its time is over (autoplay then stops: it
+	// moves each time the game waits, which is when the game would end); leaves its end screen open.
+	protected void AutoplayTimeChallenge()
+	{
+		Run("key Space");
+		for (int i = 0; i < 5000 && !data.currentGameData.timeChallengeIsOver; i++) Run("frames 1");
+		Run("key Space\nframes 300");
+		Assert.Equal(ScreenType.TC_END_SCREEN, data.currentScreen);
+	}
+
+	// The names of the events the game server kept for the logged-in player.
+	protected static List<string> ServerEvents()
+	{
+		object account = typeof(PlayFab.PlayFabClientAPI).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		var events = (List<KeyValuePair<string, Dictionary<string, object>>>)account.GetType().GetField("Events").GetValue(account);
+		return events.Select(e => e.Key).ToList();
 	}
 }

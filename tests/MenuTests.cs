@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using datas;
 using references;
 using UnityEngine;
@@ -36,7 +35,7 @@ public class MenuTests : Game
 		Assert.Contains("OpenURL: https://www.facebook.com/examplepuzzlegame", printed);
 		Assert.Contains("OpenURL: mailto:support@example.com?subject=Feedback&body=id%3A%20" + PFManager.playFabId + "%20%7C%20version%3A%201.1", printed);
 		Assert.NotEqual("-", PFManager.playFabId);
-		List<string> events = SentEvents();
+		List<string> events = ServerEvents();
 		Assert.Contains(EventNames.TWITTER_CLICKED, events);
 		Assert.Contains(EventNames.FACEBOOK_CLICKED, events);
 
@@ -164,13 +163,5 @@ public class MenuTests : Game
 			Console.SetOut(console);
 		}
 		return printed.ToString();
-	}
-
-	// The names of the events the game server keeps for the logged-in player.
-	static List<string> SentEvents()
-	{
-		object player = typeof(PlayFab.PlayFabClientAPI).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		var events = (List<KeyValuePair<string, Dictionary<string, object>>>)player.GetType().GetField("Events").GetValue(player);
-		return events.Select(e => e.Key).ToList();
 	}
 }

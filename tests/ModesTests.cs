@@ -7,25 +7,10 @@ public class ModesTests : Game
 {
 	static GameHudReferences Hud => References.instance.gameHud.GetComponent<GameHudReferences>();
 
-	// Plays a standard game from the main menu with autoplay (Space) until it scores minScore, then ends it
-	// with pause > Restart (or it ends by itself) and goes back from the end screen to the main menu.
 	void PlayStandardGame(int minScore)
 	{
-		Run("click playButton\nframes 60\nkey Space");
-		for (int i = 0; i < 2000 && data.currentScreen == ScreenType.GAME_HUD && data.activeGameData.score < minScore; i++) Run("frames 5");
-		Run("key Space\nframes 240");
-		if (data.currentScreen == ScreenType.GAME_HUD) Run("click pauseButton\nframes 30\nclick restartButton\nframes 300");
-		Assert.Equal(ScreenType.END_SCREEN, data.currentScreen);
+		FinishGame(minScore);
 		Run("click endScreen/backButton\nframes 90");
-	}
-
-	// Autoplay (Space) until the time challenge's time is up, then wait for its end screen.
-	void AutoplayTimeChallenge()
-	{
-		Run("key Space");
-		for (int i = 0; i < 200 && data.currentGameData != null && !data.currentGameData.timeChallengeIsOver; i++) Run("frames 5");
-		Run("key Space");
-		for (int i = 0; i < 20 && data.currentScreen != ScreenType.TC_END_SCREEN; i++) Run("frames 30");
 	}
 
 	[Fact]

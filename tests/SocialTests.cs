@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using datas;
 using Facebook.Unity;
-using PlayFab;
 using UnityEngine.Purchasing;
 using views.ui;
 using Xunit;
@@ -14,38 +12,17 @@ public class SocialTests : Game
 {
 	const string BackToMenu = "click endScreen/backButton\nframes 100";
 
-	// A standard game from the main menu, played by autoplay until it has scored minScore, then
-	// ended through the pause popup's restart button; leaves the end screen open.
-	void FinishGame(int minScore)
-	{
-		Run("click playButton\nframes 60\nkey Space");
-		for (int i = 0; i < 5000 && app.gameController.gameData.score < minScore; i++) Run("frames 1");
-		Run("key Space\nclick pauseButton\nframes 30\nclick restartButton\nframes 300");
-		Assert.Equal(ScreenType.END_SCREEN, data.currentScreen);
-	}
-
-	// A time challenge from the main menu, played by autoplay until its time is over; autoplay then
-	// stops (it would move at once each time the game waits, which is when the game ends).
+	// A time challenge from the main menu, played to its end, and back to the main menu.
 	void PlayTimeChallenge()
 	{
-		Run("click timeChallengeButton\nframes 60\nkey Space");
-		for (int i = 0; i < 5000 && !app.gameController.gameData.timeChallengeIsOver; i++) Run("frames 1");
-		Run("key Space\nframes 300");
-		Assert.Equal(ScreenType.TC_END_SCREEN, data.currentScreen);
+		Run("click timeChallengeButton\nframes 60");
+		AutoplayTimeChallenge();
 		Run("click tcEndScreen/backButton\nframes 100");
 	}
 
 	static void LogOutOfFacebook()
 	{
 		typeof(AccessToken).GetProperty("CurrentAccessToken").SetValue(null, null);
-	}
-
-	// The events the game server kept for the logged-in player.
-	static IEnumerable<string> ServerEvents()
-	{
-		object account = typeof(PlayFabClientAPI).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-		var events = (List<KeyValuePair<string, Dictionary<string, object>>>)account.GetType().GetField("Events").GetValue(account);
-		return events.Select(e => e.Key);
 	}
 
 	[Fact]
