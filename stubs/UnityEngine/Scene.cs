@@ -28,9 +28,10 @@ namespace UnityEngine
 		}
 
 		// The blank-scene rule: public instance fields still null get what Unity's serializer leaves in a blank scene.
+		// The engine's own components keep theirs (a sprite renderer without a sprite has none).
 		internal static void FillBlank(object owner, GameObject parent, int depth = 0)
 		{
-			if (depth > 12) return;
+			if (depth > 12 || owner.GetType().Namespace?.StartsWith("UnityEngine") == true) return;
 			foreach (FieldInfo field in owner.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
 			{
 				if (field.GetValue(owner) != null || field.IsInitOnly) continue;
