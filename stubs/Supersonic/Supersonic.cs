@@ -43,7 +43,7 @@ public class SupersonicAgent
 	{
 		if (!rewardedVideoInitialized)
 		{
-			SupersonicEvents.RewardedVideoAdShowFailed(new SupersonicError(509, "No ads to show"));
+			SupersonicEvents.RewardedVideoAdShowFailed(new SupersonicError("No ads to show"));
 			return;
 		}
 		Supersonic.rewardedVideosShown++;
@@ -83,18 +83,11 @@ public class SupersonicAgent
 
 public class SupersonicError
 {
-	readonly int code;
 	readonly string description;
 
-	public SupersonicError(int code, string description)
+	public SupersonicError(string description)
 	{
-		this.code = code;
 		this.description = description;
-	}
-
-	public int getCode()
-	{
-		return code;
 	}
 
 	public string getDescription()

@@ -156,7 +156,6 @@ namespace UnityEngine
 		public Vector3 localScale = Vector3.one;
 		public Quaternion localRotation = Quaternion.identity;
 
-		public int childCount => children.Count;
 
 		public Vector3 position
 		{
