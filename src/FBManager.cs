@@ -77,8 +77,8 @@ public static class FBManager
                 pictureHandler?.Invoke(facebookId, false, null);
                 return;
             }
-            // Profile pictures are blank here: the picture is a blank sprite named after its owner.
-            pictureHandler?.Invoke(facebookId, true, new Sprite { name = "picture_" + facebookId });
+            Texture2D texture = result.Texture;
+            pictureHandler?.Invoke(facebookId, true, Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f)));
         });
     }
 

@@ -113,6 +113,7 @@ public class SocialTests : Game
 			Run("click facebookConnectButton\nframes 10");
 			Assert.Equal("Test User", TextOf("nameText"));
 			Assert.Equal(data.highScore.ToString(), TextOf("scoreText"));
+			Assert.Contains(UnityEngine.GameObject.all.Where(go => go.activeInHierarchy).SelectMany(go => go.Components).OfType<UnityEngine.UI.Image>(), image => image.sprite?.name == "picture_100000000000001");
 			Run("click timeChallengeTabButton\nframes 10");
 			Assert.Equal(data.tcHighScore.ToString(), TextOf("scoreText"));
 			Run("click standardTabButton\nframes 10");

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 public static class Everyplay
 {
 	public static bool isRecording;
-	public static int recordingsStarted;
-	public static int recordingsStopped;
 	public static int sharingModalShown;
 	public static Dictionary<string, object> metadata = new Dictionary<string, object>();
 
@@ -22,14 +20,12 @@ public static class Everyplay
 	public static void StartRecording()
 	{
 		isRecording = true;
-		recordingsStarted++;
 		UnityEngine.Debug.Log("[everyplay] recording started");
 	}
 
 	public static void StopRecording()
 	{
 		isRecording = false;
-		recordingsStopped++;
 		UnityEngine.Debug.Log("[everyplay] recording stopped");
 	}
 

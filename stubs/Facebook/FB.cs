@@ -1,7 +1,10 @@
 // Stand-in for the Facebook Unity SDK (Facebook.Unity): init succeeds; login gives one local test
-// account (id, name, token) whose token the PlayFab stand-in reads back; profile pictures are blank.
+// account (id, name, token) whose token the PlayFab stand-in reads back; a profile picture is a blank
+// texture of the asked size named after its user.
 // Callbacks are called at once.
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using UnityEngine;
 
 namespace Facebook.Unity
 {
@@ -19,7 +22,10 @@ namespace Facebook.Unity
 
     public interface ILoginResult : IResult { }
 
-    public interface IGraphResult : IResult { }
+    public interface IGraphResult : IResult
+    {
+        Texture2D Texture { get; }
+    }
 
     public class AccessToken
     {
@@ -53,6 +59,7 @@ namespace Facebook.Unity
         {
             public string Error { get; set; }
             public bool Cancelled { get; set; }
+            public Texture2D Texture { get; set; }
         }
 
         public static bool IsInitialized { get; private set; }
@@ -74,13 +81,15 @@ namespace Facebook.Unity
             callback?.Invoke(new Result { Error = IsInitialized ? null : "FB.Init must be called first" });
         }
 
-        // Graph API: only profile pictures ("/{id}/picture..."), which are blank; they need a login.
+        // Graph API: only profile pictures ("/{id}/picture?...&width=W&height=H"); they need a login.
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
         {
-            string error = null;
-            if (!IsLoggedIn) error = "An active access token must be used to query information";
-            else if (method != HttpMethod.GET || query == null || !query.Contains("/picture")) error = "Unsupported request: " + query;
-            callback?.Invoke(new Result { Error = error });
+            Match picture = Regex.Match(query ?? "", @"^/(\w+)/picture\?.*width=(\d+)&height=(\d+)");
+            Result result = new Result();
+            if (!IsLoggedIn) result.Error = "An active access token must be used to query information";
+            else if (method != HttpMethod.GET || !picture.Success) result.Error = "Unsupported request: " + query;
+            else result.Texture = new Texture2D(int.Parse(picture.Groups[2].Value), int.Parse(picture.Groups[3].Value)) { name = "picture_" + picture.Groups[1].Value };
+            callback?.Invoke(result);
         }
     }
 }

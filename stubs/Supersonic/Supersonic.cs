@@ -10,11 +10,8 @@ public class Supersonic
 	public static SupersonicAgent Agent { get { return agent; } }
 
 	// What was asked, for tests and the host.
-	public static bool integrationValidated;
-	public static int rewardedVideosShown;
 	public static int interstitialsShown;
 	public static int bannersShown;
-	public static bool bannerVisible;
 }
 
 public class SupersonicAgent
@@ -24,7 +21,6 @@ public class SupersonicAgent
 
 	public void validateIntegration()
 	{
-		Supersonic.integrationValidated = true;
 		UnityEngine.Debug.Log("[ads] integration validated");
 	}
 
@@ -46,7 +42,6 @@ public class SupersonicAgent
 			SupersonicEvents.RewardedVideoAdShowFailed(new SupersonicError("No ads to show"));
 			return;
 		}
-		Supersonic.rewardedVideosShown++;
 		UnityEngine.Debug.Log("[ads] rewarded video shown");
 		SupersonicEvents.RewardedVideoAdRewarded();
 		SupersonicEvents.RewardedVideoAdClosed();
@@ -71,14 +66,10 @@ public class SupersonicAgent
 	public void displayBanner()
 	{
 		Supersonic.bannersShown++;
-		Supersonic.bannerVisible = true;
 		UnityEngine.Debug.Log("[ads] banner shown");
 	}
 
-	public void hideBanner()
-	{
-		Supersonic.bannerVisible = false;
-	}
+	public void hideBanner() { }
 }
 
 public class SupersonicError

@@ -8,7 +8,22 @@ using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-	public class Sprite : Object { }
+	// Blank: only its size is kept.
+	public class Texture2D : Object
+	{
+		public readonly int width, height;
+
+		public Texture2D(int width, int height) { this.width = width; this.height = height; }
+	}
+
+	public class Sprite : Object
+	{
+		// A sprite over part of a texture, named after the texture.
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+		{
+			return new Sprite { name = texture.name };
+		}
+	}
 
 	public class TextAsset : Object
 	{
@@ -48,25 +63,20 @@ namespace UnityEngine
 		}
 	}
 
-	// Records the triggers it is given; nothing is animated.
+	// Takes triggers; nothing is animated.
 	public class Animator : Behaviour
 	{
 		public float speed = 1;
 		public RuntimeAnimatorController runtimeAnimatorController;
-		public readonly List<string> triggers = new List<string>();
-
-		static readonly Dictionary<int, string> names = new Dictionary<int, string>();
 
 		public static int StringToHash(string name)
 		{
-			int hash = name.GetHashCode();
-			names[hash] = name;
-			return hash;
+			return name.GetHashCode();
 		}
 
-		public void SetTrigger(string name) { triggers.Add(name); }
+		public void SetTrigger(string name) { }
 
-		public void SetTrigger(int id) { triggers.Add(names[id]); }
+		public void SetTrigger(int id) { }
 	}
 
 	public class SpriteRenderer : Behaviour
@@ -81,7 +91,6 @@ namespace UnityEngine
 	public class CanvasGroup : Behaviour
 	{
 		public float alpha = 1;
-		public bool interactable = true, blocksRaycasts = true;
 	}
 
 	// Orthographic; world and screen map through its size and position and the screen size.
@@ -141,7 +150,6 @@ namespace UnityEngine
 	public static class Time
 	{
 		public static float deltaTime = 1f / 60f;
-		public static int frameCount;
 	}
 
 	public enum KeyCode { None, Escape, Space, C, F, O, P, X, Alpha1, Alpha2, LeftArrow, RightArrow, UpArrow }

@@ -227,7 +227,6 @@ namespace UnityEngine
 					else if (c is AudioSource source) source.Advance(Time.deltaTime);
 				}
 			}
-			Time.frameCount++;
 		}
 	}
 }

@@ -79,7 +79,6 @@ namespace UnityEngine.UI
 
 	public class Selectable : Behaviour
 	{
-		public bool interactable = true;
 		public Image image => GetComponent<Image>();
 	}
 
