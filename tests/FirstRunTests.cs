@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using views.ui;
 using Xunit;
 
@@ -17,6 +19,19 @@ public class FirstRunTests : Game
 
 		Start();
 		Assert.Equal(ScreenType.MAIN_MENU, data.currentScreen);
+	}
+
+	[Fact]
+	public void WhatThePlayerChangedIsSavedWhenTheProgramEnds()
+	{
+		Start();
+		PlayTutorials();
+		Console.SetIn(new StringReader("click optionsButton\nframes 30\nclick soundButton\nclick optionsPopup/closeButton\nframes 30\nkey Alpha1\nquit"));
+		Player.Main();
+
+		Start();
+		Assert.True(data.soundSettings.isSoundMuted);
+		Assert.Equal(200, data.coins);
 	}
 
 	[Fact]

@@ -10,10 +10,11 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Starts the game through the Player's own setup, with PlayerPrefs in a fresh temporary file.
+// Starts the game through the Player's own setup, with PlayerPrefs and the game server in fresh temporary files.
 public abstract class Game
 {
 	protected readonly string prefsFile = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".json");
+	readonly string serverFile = Path.Combine(Path.GetTempPath(), "playfab-" + Guid.NewGuid().ToString("N") + ".json");
 
 	protected Main main => Player.main;
 	protected AppController app => main.appController;
@@ -22,6 +23,7 @@ public abstract class Game
 	protected void Start(string lang = "en_US.UTF-8")
 	{
 		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", prefsFile);
+		Environment.SetEnvironmentVariable("PLAYFAB_FILE", serverFile);
 		Environment.SetEnvironmentVariable("LC_ALL", lang);
 		Player.Setup();
 	}

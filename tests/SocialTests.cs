@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using datas;
-using Facebook.Unity;
 using UnityEngine.Purchasing;
 using views.ui;
 using Xunit;
@@ -18,11 +17,6 @@ public class SocialTests : Game
 		Run("click timeChallengeButton\nframes 60");
 		AutoplayTimeChallenge();
 		Run("click tcEndScreen/backButton\nframes 100");
-	}
-
-	static void LogOutOfFacebook()
-	{
-		typeof(AccessToken).GetProperty("CurrentAccessToken").SetValue(null, null);
 	}
 
 	[Fact]
@@ -123,7 +117,6 @@ public class SocialTests : Game
 		finally
 		{
 			Constants.autoPlayIsOn = false;
-			LogOutOfFacebook();
 		}
 	}
 
@@ -148,11 +141,17 @@ public class SocialTests : Game
 			Assert.True(app.IsThemeUnlocked(ThemeType.LIGHT));
 			Assert.True(data.adsRemoved);
 
-			// A new device: a new game-server account until Facebook finds the linked one.
-			LogOutOfFacebook();
+			// The login is kept in the saved game: a new start is still connected.
+			Start();
+			Run("frames 10");
+			Assert.Equal("Test User", TextOf("nameText"));
+			Assert.Equal(highScore.ToString(), TextOf("scoreText"));
+
+			// A new device on the same game server: a new account until Facebook finds the linked one.
 			Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", secondDevice);
 			Player.Setup();
 			PlayTutorials();
+			Assert.Equal(0, data.highScore);
 			Assert.Equal(0, data.coins);
 			Assert.False(data.adsRemoved);
 			Run("click facebookConnectButton\nframes 10");
@@ -166,7 +165,6 @@ public class SocialTests : Game
 		{
 			Constants.autoPlayIsOn = false;
 			BillingRecord.paid = false;
-			LogOutOfFacebook();
 			File.Delete(secondDevice);
 		}
 	}

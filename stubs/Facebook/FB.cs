@@ -1,5 +1,6 @@
 // Stand-in for the Facebook Unity SDK (Facebook.Unity): init succeeds; login gives one local test
-// account (id, name, token) whose token the PlayFab stand-in reads back; a profile picture is a blank
+// account (id, name, token) whose token the PlayFab stand-in reads back. The token is kept in the
+// device's storage (PlayerPrefs), so a new start is still logged in. A profile picture is a blank
 // texture of the asked size named after its user.
 // Callbacks are called at once.
 using System.Collections.Generic;
@@ -34,7 +35,17 @@ namespace Facebook.Unity
         internal const string TestUserName = "Test User";
         internal const string TestToken = "EAAtest" + TestUserId;
 
-        public static AccessToken CurrentAccessToken { get; internal set; }
+        internal const string PrefsKey = "Facebook.AccessToken";
+
+        // The token kept on the device, if any.
+        public static AccessToken CurrentAccessToken
+        {
+            get
+            {
+                string token = PlayerPrefs.GetString(PrefsKey);
+                return token == "" ? null : new AccessToken(token);
+            }
+        }
 
         public string TokenString { get; private set; }
 
@@ -77,7 +88,7 @@ namespace Facebook.Unity
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
-            if (IsInitialized) AccessToken.CurrentAccessToken = new AccessToken(AccessToken.TestToken);
+            if (IsInitialized) PlayerPrefs.SetString(AccessToken.PrefsKey, AccessToken.TestToken);
             callback?.Invoke(new Result { Error = IsInitialized ? null : "FB.Init must be called first" });
         }
 

@@ -1,9 +1,11 @@
-// Stand-in for the PlayFab client SDK: an in-memory game server for the running process.
+// Stand-in for the PlayFab client SDK: a game server of its own on this machine.
 // Accounts (custom id or Facebook), user data, statistics, display names and events are kept in
-// static fields; leaderboards are computed from the kept statistics; title data is empty.
+// the JSON file that PLAYFAB_FILE names (default playfab.json): read at first use, written after
+// each call that changes an account. Leaderboards are computed from the kept statistics; title data is empty.
 // Callbacks are called at once (the real SDK calls them later, from its own update).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.Json;
 using PlayFab.ClientModels;
@@ -50,10 +52,11 @@ namespace PlayFab
             public Refusal(PlayFabErrorCode code, string message) : base(message) { Code = code; }
         }
 
-        // The title's own counting account (the game's PFManager.TIME_CHALLENGE_TEST): it holds no
-        // statistic, so it ranks after every player who has one and its position counts them.
-        private static readonly List<Account> accounts = new List<Account> { new Account { PlayFabId = "A028B38CCFCF5D8" } };
+        private static List<Account> accounts;
         private static Account current;
+        private static string loadedFrom, saved;
+
+        private static string FilePath => Environment.GetEnvironmentVariable("PLAYFAB_FILE") ?? "playfab.json";
 
         public static bool IsClientLoggedIn()
         {
@@ -252,6 +255,7 @@ namespace PlayFab
         private static void Call<TResult>(bool needsLogin, Func<TResult> serve, Action<TResult> resultCallback, Action<PlayFabError> errorCallback)
         {
             TResult result;
+            Load();
             try
             {
                 if (needsLogin && current == null) throw new Refusal(PlayFabErrorCode.NotAuthenticated, "Must be logged in to call this method");
@@ -262,7 +266,21 @@ namespace PlayFab
                 errorCallback?.Invoke(new PlayFabError { Error = refusal.Code, ErrorMessage = refusal.Message });
                 return;
             }
+            string json = Newtonsoft.Json.JsonConvert.SerializeObject(accounts);
+            if (json != saved) File.WriteAllText(FilePath, saved = json);
             resultCallback?.Invoke(result);
+        }
+
+        // Reads the accounts when the file is first used (again when another file is named).
+        private static void Load()
+        {
+            if (loadedFrom == FilePath) return;
+            loadedFrom = FilePath;
+            current = null;
+            saved = File.Exists(loadedFrom) ? File.ReadAllText(loadedFrom) : null;
+            // A new server holds the title's own counting account (the game's PFManager.TIME_CHALLENGE_TEST):
+            // it has no statistic, so it ranks after every player who has one and its position counts them.
+            accounts = saved != null ? Newtonsoft.Json.JsonConvert.DeserializeObject<List<Account>>(saved) : new List<Account> { new Account { PlayFabId = "A028B38CCFCF5D8" } };
         }
 
         private static LoginResult Login(Account account, bool createAccount, Action<Account> fill)

@@ -134,5 +134,7 @@ public static class Player
 		Console.WriteLine("screen " + Screen.width + "x" + Screen.height + "; world origin at the screen's centre");
 		string line;
 		while ((line = Console.ReadLine()) != null && Command(line)) { }
+		// The app leaves the foreground, as a phone game ends.
+		Frame.Pause(true);
 	}
 }

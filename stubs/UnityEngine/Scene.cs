@@ -142,9 +142,9 @@ namespace UnityEngine
 	{
 		internal bool started;
 
-		internal void Call(string method)
+		internal void Call(string method, params object[] args)
 		{
-			GetType().GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null)?.Invoke(this, null);
+			GetType().GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, args.Select(a => a.GetType()).ToArray(), null)?.Invoke(this, args);
 		}
 	}
 
@@ -226,6 +226,15 @@ namespace UnityEngine
 					}
 					else if (c is AudioSource source) source.Advance(Time.deltaTime);
 				}
+			}
+		}
+
+		// The app goes to the background (true) or comes back (false): OnApplicationPause(bool) on the live components.
+		public static void Pause(bool pause)
+		{
+			foreach (MonoBehaviour mb in GameObject.all.Where(go => go.activeInHierarchy).SelectMany(go => go.components).OfType<MonoBehaviour>().ToList())
+			{
+				mb.Call("OnApplicationPause", pause);
 			}
 		}
 	}
