@@ -11,7 +11,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // Starts the game through the Player's own setup, with PlayerPrefs and the game server in fresh temporary files.
-public abstract class Game
+public abstract class Game : IDisposable
 {
 	protected readonly string prefsFile = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".json");
 	readonly string serverFile = Path.Combine(Path.GetTempPath(), "playfab-" + Guid.NewGuid().ToString("N") + ".json");
@@ -26,6 +26,12 @@ public abstract class Game
 		Environment.SetEnvironmentVariable("PLAYFAB_FILE", serverFile);
 		Environment.SetEnvironmentVariable("LC_ALL", lang);
 		Player.Setup();
+	}
+
+	public void Dispose()
+	{
+		File.Delete(prefsFile);
+		File.Delete(serverFile);
 	}
 
 	protected void Run(string commands)
