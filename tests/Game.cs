@@ -50,6 +50,11 @@ public abstract class Game : IDisposable
 		return GameObject.all.Where(go => go.activeInHierarchy && go.name == name).SelectMany(go => go.Components).OfType<Text>().First().text;
 	}
 
+	protected static Sprite SpriteOf(string name)
+	{
+		return GameObject.all.First(go => go.activeInHierarchy && go.name == name).GetComponent<Image>().sprite;
+	}
+
 	// A standard game from the main menu, played by autoplay (Space) until it has scored minScore,
 	// then ended through the pause popup's Restart; leaves the end screen open.
 	protected void FinishGame(int minScore)

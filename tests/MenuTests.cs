@@ -137,11 +137,6 @@ public class MenuTests : Game
 		return GameObject.all.First(go => go.name == "SoundManager").GetComponent<AudioSource>();
 	}
 
-	static Sprite SpriteOf(string name)
-	{
-		return GameObject.all.First(go => go.activeInHierarchy && go.name == name).GetComponent<Image>().sprite;
-	}
-
 	static string[] TextsOf(string parent, string name)
 	{
 		return GameObject.all.Where(go => go.activeInHierarchy && go.name == name && go.path.Contains(parent))

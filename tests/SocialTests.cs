@@ -107,7 +107,7 @@ public class SocialTests : Game
 			Run("click facebookConnectButton\nframes 10");
 			Assert.Equal("Test User", TextOf("nameText"));
 			Assert.Equal(data.highScore.ToString(), TextOf("scoreText"));
-			Assert.Contains(UnityEngine.GameObject.all.Where(go => go.activeInHierarchy).SelectMany(go => go.Components).OfType<UnityEngine.UI.Image>(), image => image.sprite?.name == "picture_100000000000001");
+			Assert.Equal("picture_100000000000001", SpriteOf("image").name);
 			Run("click timeChallengeTabButton\nframes 10");
 			Assert.Equal(data.tcHighScore.ToString(), TextOf("scoreText"));
 			Run("click standardTabButton\nframes 10");
