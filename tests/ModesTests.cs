@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using datas;
 using references;
 using views.ui;
@@ -16,6 +18,7 @@ public class ModesTests : Game
 	[Fact]
 	public void TimeChallengeUnlocksAtTheScoreAndEndsAfterSixtySeconds()
 	{
+		string lostServer = Path.Combine(Path.GetTempPath(), "playfab-" + Guid.NewGuid().ToString("N") + ".json");
 		try
 		{
 			Start();
@@ -52,10 +55,15 @@ public class ModesTests : Game
 			Assert.Matches("^OUT OF [1-9][0-9]* PLAYERS$", end.numPlayersText.text);
 			Assert.Equal(played.score, data.tcHighScore);
 
+			// A server that no longer knows the session gives no rank: the rank stays "-", the loading icon stops.
 			Run("click tcEndScreen/tryAgainButton\nframes 60");
 			Assert.Equal(ScreenType.GAME_HUD, data.currentScreen);
 			Assert.Equal(60f, data.currentGameData.timeLeft);
+			Environment.SetEnvironmentVariable("PLAYFAB_FILE", lostServer);
 			AutoplayTimeChallenge();
+			Assert.Equal("RANK -", end.rankText.text);
+			Assert.True(end.rankText.gameObject.activeSelf);
+			Assert.False(end.loadingIcon.gameObject.activeSelf);
 			int best = System.Math.Max(played.score, data.oldGameData.score);
 			Run("click tcEndScreen/backButton\nframes 90");
 			Assert.Equal(ScreenType.MAIN_MENU, data.currentScreen);
@@ -67,6 +75,7 @@ public class ModesTests : Game
 		finally
 		{
 			Constants.autoPlayIsOn = false;
+			File.Delete(lostServer);
 		}
 	}
 

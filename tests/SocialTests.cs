@@ -104,7 +104,11 @@ public class SocialTests : Game
 			PlayTimeChallenge();
 			Assert.Equal("Connect with Facebook", TextOf("facebookConnectText"));
 
+			// Until the picture has come, the leaderboard shows no empty white image.
+			float alpha = -1;
+			data.friendsChangedEvent.AddListener(() => { if (data.friendsLoaded && data.self.facebookPicture == null) alpha = main.appView.mainMenuScreen.highScoreViews[0].references.image.color.a; });
 			Run("click facebookConnectButton\nframes 10");
+			Assert.Equal(0f, alpha);
 			Assert.Equal("Test User", TextOf("nameText"));
 			Assert.Equal(data.highScore.ToString(), TextOf("scoreText"));
 			Assert.Equal("picture_100000000000001", SpriteOf("image").name);

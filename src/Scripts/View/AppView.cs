@@ -185,6 +185,13 @@ namespace views {
 
         public override void Remove() {
             appData.gameStartedEvent.RemoveListener(GameStartedHandler);
+            appData.gameClosedEvent.RemoveListener(GameClosedHandler);
+            appData.gameContinuedEvent.RemoveListener(GameContinuedHandler);
+            appData.gameCompletedEvent.RemoveListener(GameCompletedHandler);
+            appData.screenChangedEvent.RemoveListener(ScreenChangedListener);
+            appData.popupOpenedEvent.RemoveListener(PopupOpenedHandler);
+            appData.popupClosedEvent.RemoveListener(PopupClosedHandler);
+            appData.themeChangedEvent.RemoveListener(ThemeChangedHandler);
         }
 
         // we pass our time to every view we manage

@@ -17,6 +17,7 @@ public static class EventNames
 {
     public const string GAME_COMPLETED = "game_completed";
     public const string TUTORIAL_PASSED = "tutorial_passed";
+    public const string TUTORIAL_FAILED = "tutorial_failed";
     public const string CRASH_REPORT = "crash_report";
     public const string REWARD_AD_CLICKED = "reward_ad_clicked";
     public const string REWARD_AD_SUCCESS = "reward_ad_success";

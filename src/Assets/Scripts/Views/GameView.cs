@@ -164,6 +164,9 @@ namespace views {
             gameData.pieceAddedEvent.RemoveListener(PieceAddedListener);
             gameData.pieceRemovedEvent.RemoveListener(PieceRemovedListener);
             
+            gameData.floatingScoreAddedEvent.RemoveListener(FloatingScoreAddedListener);
+            gameData.floatingScoreRemovedEvent.RemoveListener(FloatingScoreRemovedListener);
+            
             gameData = null;
             
             selectedPieceView = null;

@@ -105,7 +105,8 @@ namespace views {
         public void UpdateHandler() {
             RefreshScore();
             references.image.sprite = friendData.facebookPicture;
-            references.image.color = Color.white;
+            if (friendData.facebookPicture != null)
+                references.image.color = Color.white;
         }
 
         public void SetAsUser(bool isUser)

@@ -54,7 +54,7 @@ namespace controllers
 
         public void RemoveParticle(ParticleData particle)
         {
-            if (isFake)
+            if (isFake && !data.activeParticles.Contains(particle))
                 return;
             data.activeParticles.Remove(particle);
             data.particleRemovedEvent.Invoke(particle);

@@ -173,11 +173,24 @@ namespace views.ui
                                                 references.rankText.text = string.Format(LM.Get("K_ES_RANK"), (ranking + 1).ToString()).ToUpper(appData.cultureInfo);
                                                 references.rankText.gameObject.SetActive(true);
                                             }
+                                            else
+                                                RankingFailed();
                                         });
                                 }
+                                else
+                                    RankingFailed();
                             });
                     }
+                    else
+                        RankingFailed();
                 });
+        }
+
+        // The rank stays "-" when the server could not give it.
+        void RankingFailed()
+        {
+            references.loadingIcon.gameObject.SetActive(false);
+            references.rankText.gameObject.SetActive(true);
         }
 
         public void LanguageChangedHandler()

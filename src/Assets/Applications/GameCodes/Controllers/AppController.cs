@@ -929,7 +929,7 @@ public class AppController : Controller {
         eventData.Add("session_time", (int)gameData.sessionTime);
         eventData.Add("id", gameData.tutorialID);
 
-        PFManager.WritePlayerEvent(EventNames.TUTORIAL_PASSED, eventData, null);
+        PFManager.WritePlayerEvent(EventNames.TUTORIAL_FAILED, eventData, null);
     }
 
     public void SendCrashReportsEvent(CrashReport report) {
