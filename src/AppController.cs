@@ -973,18 +973,18 @@ public class AppController : Controller {
 
             createParticleTimer = CREATE_PARTICLE_INTERVAL;
 
-            float orthoSize = 2.0f * Camera.main.orthographicSize;
-            float width = Camera.main.aspect * orthoSize;
+            float height = 2.0f * Camera.main.orthographicSize;
+            float width = Camera.main.aspect * height;
 
             
             // spawn square
             ParticleData particle = new ParticleData();
 
-            Vector3 startPosition = new Vector3(UnityEngine.Random.Range(-width * 0.5f, width * 0.5f), -orthoSize * 0.5f, -10.0f);
-            Vector3 endPosition = new Vector3(startPosition.x, orthoSize * 0.5f, -10);
+            Vector3 startPosition = new Vector3(UnityEngine.Random.Range(-width * 0.5f, width * 0.5f), -height * 0.5f, -10.0f);
+            Vector3 endPosition = new Vector3(startPosition.x, height * 0.5f, -10);
 
             float startSize;
-            float endSheet;
+            float lifeTime;
 
             Color c;
 
@@ -995,7 +995,7 @@ public class AppController : Controller {
                 startSize = UnityEngine.Random.Range(0.15f, 0.22f);
 
                 float randomizedSpeed = UnityEngine.Random.Range(7.0f, 15.0f);
-                endSheet = randomizedSpeed;
+                lifeTime = randomizedSpeed;
             }
             else {
                 c = Color.Lerp(appData.theme.bgParticleStartColor, appData.theme.bgParticleEndColor, UnityEngine.Random.Range(0.0f, 1.0f));
@@ -1003,10 +1003,10 @@ public class AppController : Controller {
                 startSize = UnityEngine.Random.Range(0.1f, 0.16f);
 
                 float randomizedSpeed = UnityEngine.Random.Range(12.0f, 35.0f);
-                endSheet = randomizedSpeed;
+                lifeTime = randomizedSpeed;
             }
 
-            particle.InitParticle(ParticleType.SQUARE, LayerID.DEFAULT, startPosition, startSize * Vector3.one, c, endSheet, endPosition, startSize * Vector3.one, c, null, null, null);
+            particle.InitParticle(ParticleType.SQUARE, LayerID.DEFAULT, startPosition, startSize * Vector3.one, c, lifeTime, endPosition, startSize * Vector3.one, c, null, null, null);
             particle.layerOrder = 1;
 
             particleController.AddParticle( particle );

@@ -149,7 +149,7 @@ public class Main : MonoBehaviour
             {
                 if (result1)
                 {
-                    PFManager.GetTimeChallengeDailyPlayerCount((result2, numUnits) =>
+                    PFManager.GetTimeChallengeDailyPlayerCount((result2, numPlayers) =>
                     {
                         if (result2)
                         {

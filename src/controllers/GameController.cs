@@ -1258,11 +1258,11 @@ namespace controllers
 
                         Vector2 location = new Vector2(blockAtTopCenter.position.x + UnityEngine.Random.Range(-23f, 23f), blockAtTopCenter.position.y - 30f - i * 15);
                         Vector2 destination = new Vector2(location.x, location.y + UnityEngine.Random.Range(30f, 60f));
-                        Vector2 destScale = new Vector2(UnityEngine.Random.Range(0.15f, 0.3f), (num_particles - i) * 0.07f + UnityEngine.Random.Range(0.05f, 0.1f));
-                        Vector2 destScaleToAdd = new Vector2(0, 0);
+                        Vector2 startScale = new Vector2(UnityEngine.Random.Range(0.15f, 0.3f), (num_particles - i) * 0.07f + UnityEngine.Random.Range(0.05f, 0.1f));
+                        Vector2 endScale = new Vector2(0, 0);
 
                         float lifeTime = UnityEngine.Random.Range(0.55f, 0.65f);
-                        pd.InitParticle(ParticleType.SQUARE, LayerID.PARTICLE_TOP, location, destScale, clr2, lifeTime, destination, destScaleToAdd, clrHuge, References.instance.particlePositionCurve, References.instance.particlePositionCurve, References.instance.particleColorCurve);
+                        pd.InitParticle(ParticleType.SQUARE, LayerID.PARTICLE_TOP, location, startScale, clr2, lifeTime, destination, endScale, clrHuge, References.instance.particlePositionCurve, References.instance.particlePositionCurve, References.instance.particleColorCurve);
                         particleController.AddParticle(pd);
 
                     }
@@ -1278,11 +1278,11 @@ namespace controllers
 
                             Vector2 location = new Vector2(blockAtTopCenter.position.x - 30f - i * 15, blockAtTopCenter.position.y + UnityEngine.Random.Range(-23f, 23f));
                             Vector2 destination = new Vector2(location.x + UnityEngine.Random.Range(30f, 60f), location.y);
-                            Vector2 destScale = new Vector2((num_particles - i) * 0.07f + UnityEngine.Random.Range(0.05f, 0.1f), UnityEngine.Random.Range(0.15f, 0.3f));
-                            Vector2 destScaleToAdd = new Vector2(0, 0);
+                            Vector2 startScale = new Vector2((num_particles - i) * 0.07f + UnityEngine.Random.Range(0.05f, 0.1f), UnityEngine.Random.Range(0.15f, 0.3f));
+                            Vector2 endScale = new Vector2(0, 0);
 
                             float lifeTime = UnityEngine.Random.Range(0.55f, 0.65f);
-                            pd.InitParticle(ParticleType.SQUARE, LayerID.PARTICLE_TOP, location, destScale, clr2, lifeTime, destination, destScaleToAdd, clrHuge, References.instance.particlePositionCurve, References.instance.particlePositionCurve, References.instance.particleColorCurve);
+                            pd.InitParticle(ParticleType.SQUARE, LayerID.PARTICLE_TOP, location, startScale, clr2, lifeTime, destination, endScale, clrHuge, References.instance.particlePositionCurve, References.instance.particlePositionCurve, References.instance.particleColorCurve);
                             particleController.AddParticle(pd);
 
                         }
@@ -1297,11 +1297,11 @@ namespace controllers
 
                             Vector2 location = new Vector2(blockAtTopCenter.position.x + 30f + i * 15, blockAtTopCenter.position.y + UnityEngine.Random.Range(-23f, 23f));
                             Vector2 destination = new Vector2(location.x - UnityEngine.Random.Range(30f, 60f), location.y);
-                            Vector2 destScale = new Vector2((num_particles - i) * 0.07f + UnityEngine.Random.Range(0.05f, 0.1f), UnityEngine.Random.Range(0.15f, 0.3f));
-                            Vector2 destScaleToAdd = new Vector2(0, 0);
+                            Vector2 startScale = new Vector2((num_particles - i) * 0.07f + UnityEngine.Random.Range(0.05f, 0.1f), UnityEngine.Random.Range(0.15f, 0.3f));
+                            Vector2 endScale = new Vector2(0, 0);
 
                             float lifeTime = UnityEngine.Random.Range(0.55f, 0.65f);
-                            pd.InitParticle(ParticleType.SQUARE, LayerID.PARTICLE_TOP, location, destScale, clr2, lifeTime, destination, destScaleToAdd, clrHuge, References.instance.particlePositionCurve, References.instance.particlePositionCurve, References.instance.particleColorCurve);
+                            pd.InitParticle(ParticleType.SQUARE, LayerID.PARTICLE_TOP, location, startScale, clr2, lifeTime, destination, endScale, clrHuge, References.instance.particlePositionCurve, References.instance.particlePositionCurve, References.instance.particleColorCurve);
                             particleController.AddParticle(pd);
 
                         }

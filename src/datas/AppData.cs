@@ -184,22 +184,22 @@ namespace datas
             difficulty = 5;
 
             popups = new List<PopupData>();
-            var credits = new PopupData(PopupType.PAUSE);
+            var pause = new PopupData(PopupType.PAUSE);
             var options = new PopupData(PopupType.OPTIONS);
-            var purchase = new PopupData(PopupType.CREDITS);
+            var credits = new PopupData(PopupType.CREDITS);
             var theme = new PopupData(PopupType.THEME);
-            var puchasing = new PopupData(PopupType.PURCHASING);
+            var purchasing = new PopupData(PopupType.PURCHASING);
             var removeAds = new PopupData(PopupType.REMOVE_ADS);
-            var peakTheme = new PopupData(PopupType.PEEK_THEME);
-            var unlockGame = new PopupData(PopupType.UNLOCK_MODE);
-            popups.Add(credits);
+            var peekTheme = new PopupData(PopupType.PEEK_THEME);
+            var unlockMode = new PopupData(PopupType.UNLOCK_MODE);
+            popups.Add(pause);
             popups.Add(options);
-            popups.Add(purchase);
+            popups.Add(credits);
             popups.Add(theme);
-            popups.Add(puchasing);
+            popups.Add(purchasing);
             popups.Add(removeAds);
-            popups.Add(peakTheme);
-            popups.Add(unlockGame);
+            popups.Add(peekTheme);
+            popups.Add(unlockMode);
 
             // particles
             particleManagerData = new ParticleManagerData();

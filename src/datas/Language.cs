@@ -9,7 +9,7 @@ namespace datas
     {
         public string id;
         public Dictionary<string, string> keys;
-        public string G(string key)
+        public string Get(string key)
         {
             return keys[key];
         }

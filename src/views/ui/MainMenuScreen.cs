@@ -74,7 +74,7 @@ namespace views.ui
 			appData.fbLoggedInEvent.AddListener(FBLoggedInHandler);
 			appData.leaderboardUpdateEvent.AddListener(LeaderboardUpdateHandler);
 			appData.themeChangedEvent.AddListener (ThemeChangedHandler);
-			appData.leaderboardChangedEvent.AddListener (OpenLeaderboardChangedEvent);
+			appData.leaderboardChangedEvent.AddListener (OpenLeaderboardChangedHandler);
 			appData.friendsChangedEvent.AddListener (HighScoresChangedHandler);
 			appData.adRemovedEvent.AddListener (AdRemovedHandler);
 			appData.highScoreChangedEvent.AddListener (UserHighscoreChangedHandler);
@@ -97,7 +97,7 @@ namespace views.ui
 			transitionTimer = 1.16f;
 			references.animator.speed = 1f;
 			
-			OpenLeaderboardChangedEvent (appData.openLeaderboard, true);
+			OpenLeaderboardChangedHandler (appData.openLeaderboard, true);
 
 			appController.ReorderFriendsBasedOn (appData.openLeaderboard);
 			HighScoresChangedHandler ();
@@ -356,7 +356,7 @@ namespace views.ui
 				highScoreViews[i].SetTheme (theme);
 			}
 
-			OpenLeaderboardChangedEvent (appData.openLeaderboard, true);
+			OpenLeaderboardChangedHandler (appData.openLeaderboard, true);
 		}
 
 		public void StandardTabClickedHandler()
@@ -369,7 +369,7 @@ namespace views.ui
 			appController.SetOpenLeaderboard (StatisticNames.TC_ALL_TIME);
 		}
 
-		public void OpenLeaderboardChangedEvent(string statisticName, bool val)
+		public void OpenLeaderboardChangedHandler(string statisticName, bool val)
 		{
 			Theme theme = appData.theme;
 

@@ -158,12 +158,12 @@ namespace views.ui
                 {
                     if (result == true)
                     {
-                        PFManager.GetTimeChallengeDailyPlayerCount((bool r, int numUnits) =>
+                        PFManager.GetTimeChallengeDailyPlayerCount((bool r, int numPlayers) =>
                             {
                                 if(r == true)
                                 {
-                                    Debug.Log("Num units: " + numUnits.ToString());
-                                    references.numPlayersText.text = string.Format(LM.Get("K_ES_OUT_OF_PLAYERS"), numUnits.ToString()).ToUpper(appData.cultureInfo);
+                                    Debug.Log("Num units: " + numPlayers.ToString());
+                                    references.numPlayersText.text = string.Format(LM.Get("K_ES_OUT_OF_PLAYERS"), numPlayers.ToString()).ToUpper(appData.cultureInfo);
                                     PFManager.GetRankingInStatistics(StatisticNames.TIME_CHALLENGE, (bool r1, int ranking) =>
                                         {
                                             if (r1 == true)
