@@ -74,8 +74,7 @@ public class AppController : Controller {
         appData.languageID = languageID;
         appData.cultureInfo = CultureInfo.GetCultureInfo(cultureCode);
 
-        string languageCode = languageID;
-        LM.SelectLanguage(languageCode);
+        LM.SelectLanguage(languageID);
         
         appData.languageChangedEvent.Invoke();
     }
@@ -994,16 +993,14 @@ public class AppController : Controller {
 
                 startSize = UnityEngine.Random.Range(0.15f, 0.22f);
 
-                float randomizedSpeed = UnityEngine.Random.Range(7.0f, 15.0f);
-                lifeTime = randomizedSpeed;
+                lifeTime = UnityEngine.Random.Range(7.0f, 15.0f);
             }
             else {
                 c = Color.Lerp(appData.theme.bgParticleStartColor, appData.theme.bgParticleEndColor, UnityEngine.Random.Range(0.0f, 1.0f));
 
                 startSize = UnityEngine.Random.Range(0.1f, 0.16f);
 
-                float randomizedSpeed = UnityEngine.Random.Range(12.0f, 35.0f);
-                lifeTime = randomizedSpeed;
+                lifeTime = UnityEngine.Random.Range(12.0f, 35.0f);
             }
 
             particle.InitParticle(ParticleType.SQUARE, LayerID.DEFAULT, startPosition, startSize * Vector3.one, c, lifeTime, endPosition, startSize * Vector3.one, c, null, null, null);

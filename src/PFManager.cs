@@ -262,8 +262,7 @@ public static class PFManager
         hasValue = titleData.TryGetValue("Config", out value);
         if (hasValue)
         {
-            string titleConfigJSON = value;
-            TitleConfig tConfig = JsonConvert.DeserializeObject<TitleConfig>(titleConfigJSON);
+            TitleConfig tConfig = JsonConvert.DeserializeObject<TitleConfig>(value);
             appData.startBoostCost = tConfig.startBoostCost;
             appData.startBoostPower = tConfig.startBoostPower;
             appData.videoCoinReward = tConfig.videoCoinReward;

@@ -28,7 +28,7 @@ public class testblocksquash : MonoBehaviour {
 			}
 		} else if (state == squash_state) {
 			curSquash = Mathf.MoveTowards (curSquash, destSquash, dt * squashSpeed);
-			float amount = curSquash * 86 * 0.5f;
+			float amount = curSquash * Constants.BLOCK_SIZE * 0.5f;
 			position = new Vector2 (destination.x, destination.y + amount);
 			if (Mathf.Approximately (curSquash, destSquash)) {
 				state = normalizing_state;
@@ -36,7 +36,7 @@ public class testblocksquash : MonoBehaviour {
 			}
 		} else if (state == normalizing_state) {
 			curSquash = Mathf.MoveTowards (curSquash, destSquash, dt * squashSpeed);
-			float amount = curSquash * 86 * 0.5f;
+			float amount = curSquash * Constants.BLOCK_SIZE * 0.5f;
 			position = new Vector2 (destination.x, destination.y + amount);
 			if (Mathf.Approximately (curSquash, destSquash)) {
 				state = idle_state;

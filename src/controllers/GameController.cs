@@ -1142,7 +1142,7 @@ namespace controllers
 
                 ret = true;
 
-                int earnedPoints = Mathf.RoundToInt(markedIslands[j].blocks.Count * markedIslands[j].blocks.Count);
+                int earnedPoints = markedIslands[j].blocks.Count * markedIslands[j].blocks.Count;
                 gameData.pointsEarnedLastRound += earnedPoints;
                 markedIslands[j].score = earnedPoints;
             }
@@ -1917,8 +1917,7 @@ namespace controllers
             {
 
                 Vector3 wp = new Vector3(gameData.input.position.x, gameData.input.position.y, 10);
-                Vector2 worldPosition = Camera.main.ScreenToWorldPoint(wp);
-                Vector2 wp2 = worldPosition;
+                Vector2 wp2 = Camera.main.ScreenToWorldPoint(wp);
                 wp2.y += Constants.PIECE_GRAB_Y;
 
                 if (wp2.y > Constants.PIECE_DROP_Y)

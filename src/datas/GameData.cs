@@ -138,7 +138,7 @@ namespace datas
             foreach (var piece in pieces)
                 piece.Initialize();
 
-            speed = 1;
+            speed = Constants.GAME_SPEED;
             blockAddedEvent = new GameBlockEvent();
             blockRemovedEvent = new GameBlockEvent();
             pieceAddedEvent = new GamePieceEvent();

@@ -120,7 +120,7 @@ namespace views {
                 
                     if (gameData.cellFlashes[i]) {
                         gridFlashs[i].enabled = true;
-                        float alpha = Mathf.Max(0, (gameData.stateTimer - 1f) / (Constants.FALLING_TIME - 1f)) * 1f;
+                        float alpha = Mathf.Max(0, (gameData.stateTimer - 1f) / (Constants.FALLING_TIME - 1f));
                         gridFlashs[i].color = new Color(1f, 1f, 1f, alpha);
                     } else {
                         gridFlashs[i].enabled = false;

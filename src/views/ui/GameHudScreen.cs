@@ -449,7 +449,7 @@ namespace views.ui
 					}
 					else
 					{
-						float oAlphaPerc = ((float)(gameData.timeLeft - (int)gameData.timeLeft) - 0.5f) * 2f;
+						float oAlphaPerc = ((gameData.timeLeft - (int)gameData.timeLeft) - 0.5f) * 2f;
 						references.flashObject.color = Color.Lerp(new Color(1,1,1,0f), themeColorFlash, oAlphaPerc);
 					}
 				}

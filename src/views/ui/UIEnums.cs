@@ -16,7 +16,6 @@ namespace views.ui
         IS_OPENING
     }
 
-    // No member is used by the game.
     public enum MainMenuSubscreenType
     {
     }
